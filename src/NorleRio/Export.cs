@@ -2,7 +2,6 @@ using System;
 using System.Data;
 using System.Data.OleDb;
 using System.IO;
-using SCF.Common;
 using System.Security.Cryptography.X509Certificates;
 
 namespace NorleRio

@@ -95,7 +95,7 @@ namespace NorleRio
 
 #endregion
 
-        public static string SetLen(string s, int l, char fill) {
+        public static string SetLen(this string s, int l, char fill) {
             // Pads on the left with fill or keeps the rightmost l characters; e.g. ("7", 3, '0')
             // gives "007" and ("12345", 3, ...) gives "345".
             string r = (s.Length < l ? new String(fill, l) + s : s.Substring(s.Length - l));

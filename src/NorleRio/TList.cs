@@ -1,0 +1,11 @@
+using System.Collections.Generic;
+
+namespace NorleRio
+{
+  /// <summary>
+  /// Generic list that MessLog buffers its lines in.
+  /// </summary>
+  public class TList<T> : List<T>
+  {
+  }
+}
