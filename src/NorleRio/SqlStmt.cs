@@ -239,8 +239,7 @@ namespace NorleRio
             key = ( string ) e.Key;
             if ( !key.StartsWith( "@" ) )
               key = "@" + key;
-            int i = ParamKeys.IndexOf( key.ToLower() );
-            if ( i >= 0 )
+            for ( int i = ParamKeys.IndexOf( key.ToLower() ); i >= 0; i = ParamKeys.IndexOf( key.ToLower(), i + 1 ) )
               ParamKeys[ i ] = ( string ) e.Key;
           }
         }
