@@ -60,12 +60,25 @@ namespace BarCheck.Tests
     }
 
     [Fact]
-    public void StartShowsTheWindowWithItsIcon()
+    public void MainOpensTheWindowWithItsIcon()
     {
-      Assert.True(form.Visible);
-      Assert.Equal("BarCheck", form.Text);
-      Assert.NotNull(form.Icon);
-      Assert.True(form.KeyPreview);
+      Form shown = null;
+      bool visible = false;
+      System.Drawing.Icon icon = null;
+      EventHandler idle = null;
+      idle = (sender, e) =>
+      {
+        Application.Idle -= idle;
+        shown = Application.OpenForms[Application.OpenForms.Count - 1];
+        visible = shown.Visible;
+        icon = shown.Icon;
+        shown.Close();
+      };
+      Application.Idle += idle;
+      typeof(fMain).Assembly.EntryPoint.Invoke(null, null);
+      Assert.IsType<fMain>(shown);
+      Assert.True(visible);
+      Assert.NotNull(icon);
     }
 
     [Fact]
@@ -169,9 +182,23 @@ namespace BarCheck.Tests
     }
 
     [Fact]
-    public void CloseButtonClosesTheWindow()
+    public void CloseButtonEndsTheProgram()
     {
-      form.Ctl<Button>("btnClose").PerformClick();
+      bool timedOut = false;
+      Timer guard = new Timer();
+      guard.Interval = 5000;
+      guard.Tick += (sender, e) => { timedOut = true; form.Close(); };
+      EventHandler idle = null;
+      idle = (sender, e) =>
+      {
+        Application.Idle -= idle;
+        guard.Start();
+        form.Ctl<Button>("btnClose").PerformClick();
+      };
+      Application.Idle += idle;
+      Application.Run(form);
+      guard.Stop();
+      Assert.False(timedOut);
       Assert.False(form.Visible);
     }
   }

@@ -72,7 +72,7 @@ namespace BarCheck.Tests
       Assert.False(File.Exists(Path.Combine(dir, DayOfWeekName("full"))));
       log.Add("two");
       Assert.Equal(2, File.ReadAllLines(Path.Combine(dir, DayOfWeekName("full"))).Length);
-      Assert.Equal(0, log.Count);
+      Assert.Empty(log);
       Assert.EndsWith("\\month" + DateTime.Now.Day + ".log", new MessLog(Win("month.log"), true, true, true, true).GetDtFileName());
     }
 
