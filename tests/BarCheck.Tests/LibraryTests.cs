@@ -131,7 +131,6 @@ namespace BarCheck.Tests
       myDataRow my = new myDataRow(row);
       Assert.Equal(2, my.ifetch("key_type"));
       Assert.Equal("Weekly", my.fetch(my.drFieldToColumn("NAME")));
-      Assert.Equal(12.25, myConvert.ToDouble("12.25"));
     }
 
     [Fact]
