@@ -1,5 +1,4 @@
 using System;
-using System.Data;
 using NorleRio;
 using Xunit;
 
@@ -54,7 +53,7 @@ namespace BarCheck.Tests
       Assert.True(stmt.dbSkip());
       Assert.Equal("Monthly", stmt.fetch("name"));
     }
-  
+
     [Fact]
     public void FailedStatementKeepsItsErrorAndUpdateCountsRows()
     {
