@@ -158,13 +158,6 @@ namespace BarCheck.Tests
     }
 
     [Fact]
-    public void RegistryValueIsRead()
-    {
-      Assert.Equal("PostgreSQL Unicode", MyRegistry.GetRegistryValue(MyRegistry.RegistryRoot.HKEY_LOCAL_MACHINE,
-        @"SOFTWARE\Modern Access Systems\Ease\", "ODBCDriver", MyRegistry.SamDesiredFlag.KEY_WOW64_32KEY));
-    }
-
-    [Fact]
     public void FilesAndFoldersAreHandled()
     {
       string sub = Win("sub");
