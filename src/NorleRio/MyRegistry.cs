@@ -1,6 +1,7 @@
 using System;
 using System.Runtime.InteropServices;
 using System.Text;
+using Microsoft.Win32;
 
 namespace NorleRio
 {
@@ -79,6 +80,13 @@ namespace NorleRio
 
 
         /// <summary>   
+        /// Windows API .dll function from advapi32.dll for closing a key opened by RegOpenKeyEx.   
+        /// </summary>   
+        [DllImport("advapi32.dll")]
+        private static extern int RegCloseKey(UIntPtr hKey);
+
+
+        /// <summary>   
         /// Reads a string from windows registry for the given registry folder, path and key name.   
         /// </summary>   
         /// <param name="rootFolder">Use MyRegistry.RegistryRoot constants.</param>   
@@ -93,23 +101,22 @@ namespace NorleRio
             UIntPtr registryHandler;
             int rk;
             uint type;
-            // The Win32 read can return at most what fits in this 100-character buffer.
+            // The Win32 read starts with this 100-character buffer and grows it when the value is longer.
             StringBuilder returnedData = new StringBuilder(100); // Receives the string.
             int returnedDataLen = returnedData.Capacity;
             // The full path is only used to build the exception messages.
             string fullPath = rootFolder.ToString() + "\\" + path;
 
-            // The managed read always looks under HKEY_LOCAL_MACHINE, with the value name
+            // The managed read looks under the root and in the view that samDesired asks for (the
+            // RegistryHive and RegistryView values are the same numbers), with the value name
             // upper-cased.
-            string res = Read32(path, keyName);
-            // Any result other than an empty string is returned as is, so the Win32 path runs only
-            // for an empty result.
-            if (res != string.Empty)
+            string res = Read32(path, keyName, (RegistryHive)rootFolder, (RegistryView)((int)samDesired & 0x0300));
+            // A missing key or value gives an empty or null result, and only then does the Win32
+            // path run.
+            if (!string.IsNullOrEmpty(res))
                 return res;
 
-            // The handle is fixed at 0x80000002, the HKEY_LOCAL_MACHINE value, whatever rootFolder
-            // holds.
-            rk = RegOpenKeyEx(new UIntPtr(0x80000002u), path, 0U, (int)samDesired, out registryHandler);
+            rk = RegOpenKeyEx(new UIntPtr((uint)rootFolder), path, 0U, (int)samDesired, out registryHandler);
             if (rk != 0)
             {
                 // A non-zero return is a Win32 error code, which is put into the message.
@@ -119,6 +126,13 @@ namespace NorleRio
             // On entry returnedDataLen holds the buffer size, and the call updates it with the
             // size of the data.
             rk = RegQueryValueEx(registryHandler, keyName, 0, out type, returnedData, ref returnedDataLen);
+            // 234 is ERROR_MORE_DATA: returnedDataLen now holds the size the value needs.
+            if (rk == 234)
+            {
+                returnedData.Capacity = returnedDataLen;
+                rk = RegQueryValueEx(registryHandler, keyName, 0, out type, returnedData, ref returnedDataLen);
+            }
+            RegCloseKey(registryHandler);
             if (rk != 0)
             {
                 throw new Exception(String.Format("Opening value {0} from {1} failed with error code {2}", keyName, fullPath, rk));
@@ -127,12 +141,13 @@ namespace NorleRio
         }
 
         /// <summary>
-        /// Reads a string value from HKEY_LOCAL_MACHINE in the process's default registry view.
+        /// Reads a string value from HKEY_LOCAL_MACHINE, or the hive given, in the process's
+        /// default registry view, or the view given.
         /// </summary>
-        public static string Read32(string subKey, string KeyName)//32 bit
+        public static string Read32(string subKey, string KeyName, RegistryHive hive = RegistryHive.LocalMachine, RegistryView view = RegistryView.Default)//32 bit
         {
 
-            Microsoft.Win32.RegistryKey regKey = Microsoft.Win32.Registry.LocalMachine;
+            Microsoft.Win32.RegistryKey regKey = Microsoft.Win32.RegistryKey.OpenBaseKey(hive, view);
             // OpenSubKey returns null when the key does not exist, which the branch below turns
             // into an empty string.
             Microsoft.Win32.RegistryKey myKey = regKey.OpenSubKey(subKey);
@@ -155,6 +170,8 @@ namespace NorleRio
                 // Win32 path.
                 myObject = string.Empty;
             }
+            if (myKey != null)
+                myKey.Close();
             // A value that is not a string, such as a DWORD, makes this cast throw
             // InvalidCastException.
             return (string)myObject;

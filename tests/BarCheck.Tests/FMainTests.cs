@@ -1,5 +1,8 @@
 using System;
+using System.Reflection;
 using System.Windows.Forms;
+using Microsoft.Win32;
+using NorleRio;
 using Xunit;
 
 namespace BarCheck.Tests
@@ -133,6 +136,19 @@ namespace BarCheck.Tests
     public void ConnectionSettingsComeFromTheRegistry()
     {
       Assert.Equal("Driver=PostgreSQL Unicode;Database=barcheck;UID=barcheck;PWD=barcheck", form.GetConnParams());
+      // The root asked for is read, not the machine hive; a missing value is an error, not null.
+      string key = (string)typeof(fMain).GetField("REG_KEY", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+      using (RegistryKey user = Registry.CurrentUser.CreateSubKey(key))
+        user.SetValue("USER", "clerk");
+      try
+      {
+        Assert.Equal("clerk", MyRegistry.GetRegistryValue(MyRegistry.RegistryRoot.HKEY_CURRENT_USER, key, "User", MyRegistry.SamDesiredFlag.KEY_WOW64_32KEY));
+      }
+      finally
+      {
+        Registry.CurrentUser.DeleteSubKeyTree(key);
+      }
+      Assert.ThrowsAny<Exception>(() => MyRegistry.GetRegistryValue(MyRegistry.RegistryRoot.HKEY_LOCAL_MACHINE, key, "Lane", MyRegistry.SamDesiredFlag.KEY_WOW64_32KEY));
     }
 
     // The lines ShowData gives before the tickinv part.
