@@ -100,9 +100,10 @@ namespace NorleRio
 				}
 			}
 		}
-		//End transaction
-		public void EndTransaction()
+		//End transaction; false when the commit failed, with the message in LastError
+		public bool EndTransaction()
 		{
+			bool committed = true;
 			if (trans != null)
 			{
 				try
@@ -112,11 +113,14 @@ namespace NorleRio
 				}
 				catch(Exception ex)
 				{
+					committed = false;
+					LastError = ex.Message;
 					if (Mess != null) Mess.Flush("EndTransaction: " + ex.Message);
 				}
 				// Cleared even if Commit failed, so the next call does not retry it.
 				trans = null;
 			}
+			return committed;
 		}
 		//Abort Transaction
 		public void RollbackTransaction()
@@ -694,7 +698,7 @@ namespace NorleRio
 						if (nFields.Count() <= pos)
 							exMatch = false;
 						else
-						{ if (nFields[pos] != nfield) exMatch = false; }
+						{ if (nFields[pos] != nfield.ToLower()) exMatch = false; }
 						pos++;
 					}
 					else
@@ -773,9 +777,11 @@ namespace NorleRio
 						state = checkFields(iFields, fields);
 						if (state > 0)
 						{
-							idInc = state;
 							if (state == 1 || rcn == string.Empty)
+							{
+								idInc = state;
 								rcn = curIndex;
+							}
 						}
 					}
 				}

@@ -218,6 +218,7 @@ namespace NorleRio
         TimeSpan t0 = new TimeSpan( DateTime.Now.Ticks );
 
         LastError = String.Empty;
+        RowsAffected = 0;
 
         // make sure the last reader is closed
         rdrClose();
@@ -268,7 +269,6 @@ namespace NorleRio
 
           // create datareader
           cmd.CommandTimeout = fParent.defTimeOut;
-          RowsAffected = 0;
 
           if ( select )
             rdr = cmd.ExecuteReader();
@@ -297,7 +297,7 @@ namespace NorleRio
         {
           //"Cannot insert duplicate key row in object 'Customer' with unique index 'icCustomer'."
           //"Violation of PRIMARY KEY constraint 'PK_Order'. Cannot insert duplicate key in object 'Order'."
-          if ( !( fParent.ignoreDupErr && ex.Message.StartsWith( "Cannot insert duplicate key row" ) ) )
+          if ( !( fParent.ignoreDupErr && ex.Message.Contains( "Cannot insert duplicate key row" ) ) )
           {
             string limitStr = "            ";
             if ( fParent.maxErrMess == 0 )
@@ -311,6 +311,8 @@ namespace NorleRio
           }
         }
         LastError = ex.Message;
+        // parameters not bound before the failure are dropped with it
+        SQLParams.Clear();
         if ( transportErrorHandler != null )
         {
           if ( ex.Message.Contains( "transport-level error" ) ||

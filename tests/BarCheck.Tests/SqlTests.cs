@@ -63,6 +63,16 @@ namespace BarCheck.Tests
       Assert.True(stmt.DoSQL("update ratekey set key_value=@value"));
       Assert.Equal(string.Empty, stmt.LastError);
       Assert.Equal(2, stmt.RowsAffected);
+      // With no connection data no connection can be made: the update fails, and its parameter
+      // is not left behind for the next one.
+      conn.Close();
+      conn.ConnectionData = null;
+      stmt.Add("@value", 2.5);
+      Assert.False(stmt.DoSQL("update ratekey set key_value=@value"));
+      Assert.Equal(0, stmt.RowsAffected);
+      conn.ConnectionData = Db.ConnStr;
+      stmt.Add("@value", 2.5);
+      Assert.True(stmt.DoSQL("update ratekey set key_value=@value"));
     }
 
     private int Count(string sql)
@@ -77,12 +87,19 @@ namespace BarCheck.Tests
       conn.StartTransaction();
       Assert.True(conn.InTransaction());
       stmt.DoSQL("insert into ratekey values (9, 'Yearly', 1, 100)");
-      conn.EndTransaction();
+      Assert.True(conn.EndTransaction());
       Assert.False(conn.InTransaction());
       SqlConn other = new SqlConn();
       other.ConnectionData = Db.ConnStr;
       Assert.True(new SqlStmt(other).DoSQL("select * from ratekey where shortcut_key=9"));
       other.Close();
+      // A commit that fails is reported, not taken as done.
+      conn.StartTransaction();
+      stmt.DoSQL("create temp table seen (code int unique deferrable initially deferred)");
+      stmt.DoSQL("insert into seen values (1), (1)");
+      Assert.False(conn.EndTransaction());
+      Assert.Contains("seen", conn.LastError);
+      Assert.False(conn.InTransaction());
     }
 
     [Fact]
