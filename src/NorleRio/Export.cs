@@ -14,9 +14,10 @@ namespace NorleRio
     {
         public static string ExportCSV(DataTable data, string aPath)
         {
-            // Only the generated name is used; GetTempFileName also leaves an empty file in the
-            // temp folder.
+            // Only the generated name is used; the empty file GetTempFileName leaves in the temp
+            // folder is removed.
             var _tempFile = Path.GetTempFileName();
+            File.Delete(_tempFile);
 
             if (!aPath.EndsWith(@"\"))
                 aPath = aPath + @"\";
@@ -48,16 +49,19 @@ namespace NorleRio
                         {
                             if (i > 0)
                                 value += ",";
-                            // Each cell is written through its ToString form, with no quoting or
-                            // escaping.
-                            value += row[i];
+                            // Each cell is written through its ToString form; one holding a comma,
+                            // quote or line break is quoted, with its quotes doubled.
+                            string cell = row[i].ToString();
+                            if (cell.IndexOfAny(new[] { ',', '"', '\r', '\n' }) >= 0)
+                                cell = "\"" + cell.Replace("\"", "\"\"") + "\"";
+                            value += cell;
                         }
                         writer.WriteLine(value);
                     }
                 }
             }
-            catch { }
-            // Returns only the file name, not the folder, and returns it even when writing threw.
+            catch { outputFile = string.Empty; }
+            // Returns only the file name, not the folder, or an empty string when writing threw.
             return outputFile;
         }
 

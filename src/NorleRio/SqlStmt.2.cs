@@ -102,6 +102,7 @@ namespace NorleRio
       set
       {
         dr = value;
+        fdrFields.Clear();
       }
       get
       {

@@ -473,6 +473,7 @@ namespace NorleRio
             }
             catch
             {
+              values.Add("");
             }
           }
           ret.Add(values.ToArray());

@@ -26,7 +26,7 @@ namespace NorleRio
     /// </summary>
     public static string Encrypt(string s, string password, string salt)
     {
-      string ret = s;
+      string ret = string.Empty;
       try
       {
         DeriveBytes derive = new Rfc2898DeriveBytes(password, Encoding.Unicode.GetBytes(salt));
@@ -50,8 +50,7 @@ namespace NorleRio
       catch
       {
       }
-      // Any failure returns the input unchanged, so callers cannot tell plain input from a failed
-      // encryption.
+      // Any failure returns an empty string, never the plain input.
       return ret;
     }
 

@@ -35,6 +35,7 @@ namespace BarCheck.Tests
       string own = myEncoder.Encrypt("ticket 42", "own pass");
       Assert.Equal("ticket 42", myEncoder.Decrypt(own, "own pass"));
       Assert.Equal(own, myEncoder.Decrypt(own, "other pass"));
+      Assert.Equal(string.Empty, myEncoder.Encrypt("ticket 42", null));
     }
 
     [Fact]
@@ -84,9 +85,12 @@ namespace BarCheck.Tests
       t.Columns.Add("status", typeof(int));
       t.Rows.Add("2005001234", 1);
       t.Rows.Add("9121000003", 0);
+      t.Rows.Add("lane 3, \"west\"\nexit", 2);
       string name = Export.ExportCSV(t, dir.Replace('/', '\\'));
       Assert.EndsWith(".csv", name);
-      Assert.Equal(new[] { "barcode,status", "2005001234,1", "9121000003,0" }, File.ReadAllLines(Path.Combine(dir, name)));
+      Assert.Equal("barcode,status\n2005001234,1\n9121000003,0\n\"lane 3, \"\"west\"\"\nexit\",2\n",
+        File.ReadAllText(Path.Combine(dir, name)).Replace("\r\n", "\n"));
+      Assert.Equal(string.Empty, Export.ExportCSV(t, Win("missing")));
     }
 
     [Fact]
@@ -131,6 +135,11 @@ namespace BarCheck.Tests
       myDataRow my = new myDataRow(row);
       Assert.Equal(2, my.ifetch("key_type"));
       Assert.Equal("Weekly", my.fetch(my.drFieldToColumn("NAME")));
+      DataTable other = new DataTable();
+      other.Columns.Add("name");
+      other.Columns.Add("barcode");
+      my.DataRow = other.Rows.Add("Lane 3", "2005001234");
+      Assert.Equal("Lane 3", my.fetch(my.drFieldToColumn("name")));
     }
 
     [Fact]
