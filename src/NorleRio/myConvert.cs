@@ -87,7 +87,7 @@ namespace NorleRio
           return val;
         }
         if (o is DateTime)
-          return (decimal)(((DateTime)o).Ticks / 10000L);
+          return ((DateTime)o).Ticks / TimeSpan.TicksPerMillisecond;
         return Convert.ToDecimal(o);
       }
       catch
@@ -115,7 +115,7 @@ namespace NorleRio
           return val;
         }
         if (o is DateTime)
-          return ((DateTime)o).Ticks / 10000L;
+          return ((DateTime)o).Ticks / TimeSpan.TicksPerMillisecond;
         return Convert.ToDouble(o);
       }
       catch
@@ -159,12 +159,12 @@ namespace NorleRio
         if (o is bool)
           return (bool)o ? 1 : 0;
         if (o is DateTime)
-          return (int)(((DateTime)o).Ticks / 600000000L);
+          return (int)(((DateTime)o).Ticks / TimeSpan.TicksPerMinute);
         if (o is double)
         {
-          if ((double)o >= 2147483647.0)
+          if ((double)o >= int.MaxValue)
             return int.MaxValue;
-          if ((double)o <= -2147483648.0)
+          if ((double)o <= int.MinValue)
             return int.MinValue;
         }
         return Convert.ToInt32(o);
@@ -216,7 +216,7 @@ namespace NorleRio
 
     public static byte ToByte(object o)
     {
-      return ToByte(o, (byte)0);
+      return ToByte(o, 0);
     }
 
     public static byte ToByte(object o, byte def)
@@ -266,12 +266,12 @@ namespace NorleRio
           return (bool)o ? 1 : 0;
         // Minutes since DateTime.MinValue, matching ToInt32.
         if (o is DateTime)
-          return ((DateTime)o).Ticks / 600000000L;
+          return ((DateTime)o).Ticks / TimeSpan.TicksPerMinute;
         if (o is double)
         {
-          if ((double)o >= 9.223372036854776e+18)
+          if ((double)o >= long.MaxValue)
             return long.MaxValue;
-          if ((double)o <= -9.223372036854776e+18)
+          if ((double)o <= long.MinValue)
             return long.MinValue;
         }
         return Convert.ToInt64(o);
