@@ -91,7 +91,7 @@ namespace NorleRio
 			{
 				try
 				{
-					trans = (OdbcTransaction)connDb.BeginTransaction(IsolationLevel.ReadCommitted);
+					trans = connDb.BeginTransaction(IsolationLevel.ReadCommitted);
 				}
 				catch(Exception ex)
 				{
@@ -186,9 +186,8 @@ namespace NorleRio
 		public static string buildExpressConn(string catalog, string instance)
 		{
 			// {0} is the catalog and {1} the instance.
-			string conn = string.Format("Data Source={1};MultipleActiveResultSets=True;" +
+			return string.Format("Data Source={1};MultipleActiveResultSets=True;" +
 					"Persist Security Info=True;Initial Catalog={0};Trusted_connection=True", catalog, instance);
-			return conn;
 		}
 
 
@@ -209,7 +208,7 @@ namespace NorleRio
 				configFileMap.ExeConfigFilename = cfgFileName; config = ConfigurationManager.OpenMappedExeConfiguration(configFileMap, ConfigurationUserLevel.None); 
 			}
 			else
-				config = ConfigurationManager.OpenExeConfiguration(Assembly.GetExecutingAssembly().Location); ;
+				config = ConfigurationManager.OpenExeConfiguration(Assembly.GetExecutingAssembly().Location);
 			ConfigurationSectionGroup scGrp = config.GetSectionGroup("applicationSettings");
 			if (scGrp != null)
 			{
@@ -824,7 +823,6 @@ namespace NorleRio
 				tableName = FixUpTable(tableName);
 				string indexName = index ? "IndexColumns" : "Columns";
 
-				string rName = string.Empty;
 				string[] restrictions = GetRestrictions(ref indexName, tableName);
 				if (restrictions.Length > 0)
 					DBSchema = dbConnection.GetSchema(indexName, restrictions);

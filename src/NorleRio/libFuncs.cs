@@ -14,13 +14,12 @@ namespace NorleRio
             // the offset keeps every code at eight digits or more.
             int y = pDate.Year; y -= (y % 2);
             // Whole seconds only; e.g. 1 January of an even year at 00:00:10 gives 20000010.
-            Int64 j = (Int64)Math.Truncate((pDate - new DateTime(y, 1, 1, 0, 0, 0)).TotalSeconds) + JULDT_OFFSET;
-            return j;
+            return (Int64)Math.Truncate((pDate - new DateTime(y, 1, 1, 0, 0, 0)).TotalSeconds) + JULDT_OFFSET;
         }
 
         public static DateTime JulianToDate(Int64 jul) {
             // convert Julian to datetime to calc year
-            TimeSpan timespan = TimeSpan.FromSeconds((double)(jul - JULDT_OFFSET));
+            TimeSpan timespan = TimeSpan.FromSeconds(jul - JULDT_OFFSET);
             // The year base comes from the clock at decode time, so a code only decodes right
             // within the two-year cycle it was made in.
             int y = DateTime.Now.Year;
@@ -30,20 +29,18 @@ namespace NorleRio
             // A span longer than one year, decoded in the first year of a cycle, is taken to
             // belong to the previous cycle.
             if (timespan.TotalDays > d && e == 0) y -= 2;  // leap year wrap
-            DateTime date_time = new DateTime(y, 1, 1).AddSeconds(timespan.TotalSeconds);
-            return date_time;
+            return new DateTime(y, 1, 1).AddSeconds(timespan.TotalSeconds);
         }
 
         // julian based on date from 2000
         public static Int64 oDateToJulian(DateTime pDate) {
             // Seconds since 31 December 1999, so 1 January 2000 at midnight gives 86400; earlier
             // dates give negative values.
-            Int64 j = (Int64)Math.Truncate((pDate - new DateTime(1999, 12, 31)).TotalSeconds); ;
-            return j;
+            return (Int64)Math.Truncate((pDate - new DateTime(1999, 12, 31)).TotalSeconds);
         }
 
         public static DateTime oJulianToDate(Int64 jul) {
-            return new DateTime(1999, 12, 31).AddSeconds((double)jul);
+            return new DateTime(1999, 12, 31).AddSeconds(jul);
         }
 
         // julian days from 1 starting with a digit from the current decade.
@@ -58,11 +55,11 @@ namespace NorleRio
             int y = j/1000;
             // A year digit above the current one is taken as the previous decade, so codes decode
             // only within the last ten years.
-            if (y > (int)(DateTime.Now.Date.Year % 10))
+            if (y > DateTime.Now.Date.Year % 10)
                 y -= 10;
-            DateTime now = (DateTime.Now.Date).AddYears(-((int)(DateTime.Now.Date.Year % 10) - y));
+            DateTime now = (DateTime.Now.Date).AddYears(-(DateTime.Now.Date.Year % 10 - y));
 			now = new DateTime(now.Year, 1, 1);
-            return now.AddDays((double)(j % 1000 - 1));
+            return now.AddDays(j % 1000 - 1);
         }
 
         // try 2
@@ -90,7 +87,7 @@ namespace NorleRio
                 if (next) year--;
             }
             DateTime start = new DateTime(year, 1, 1);
-            return start.AddDays((double)(j -1));
+            return start.AddDays(j - 1);
         }
 
 #endregion
