@@ -634,11 +634,10 @@ namespace NorleRio
 					}
 					else
 						tOwner = string.Empty;
-					string tableName = "TABLE_NAME";
 					bool addIn = true;
 					// Rows whose TABLE_TYPE is "view" are dropped unless views were asked for.
 					if (!view) addIn = (row.sfetch("TABLE_TYPE").ToLower() != "view");
-					if (addIn) tables.Add(tOwner + row.sfetch(tableName));
+					if (addIn) tables.Add(tOwner + row.sfetch("TABLE_NAME"));
 				}
 				schema = null;
 			}

@@ -346,9 +346,8 @@ namespace NorleRio
         if (len - time.Length > 1)
           fmt += "ss";
       }
-      int fmtLen = fmt.Length;
-      if (time.Length > fmtLen)
-        time = time.Substring(time.Length - fmtLen);
+      if (time.Length > fmt.Length)
+        time = time.Substring(time.Length - fmt.Length);
       else
         time = time.PadLeft(fmt.Length, '0');
       DateTime t = ToDateTime(time, DateTime.MinValue, fmt);

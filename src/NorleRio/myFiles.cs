@@ -196,12 +196,10 @@ namespace NorleRio
 
         private static DirectorySecurity addASPNet(System.Security.AccessControl.DirectorySecurity ds) {
             // Add the FileSystemAccessRule to the security settings. 
-            FileSystemRights systemRights;
-            systemRights = FileSystemRights.Modify;
             try {
                 // Gives Modify rights, inherited by subfolders and files, to the IIS_WPG group; on
                 // systems without that group the rule is skipped silently.
-                ds.AddAccessRule(new FileSystemAccessRule(@"IIS_WPG", systemRights, InheritanceFlags.ContainerInherit |
+                ds.AddAccessRule(new FileSystemAccessRule(@"IIS_WPG", FileSystemRights.Modify, InheritanceFlags.ContainerInherit |
                                                                 InheritanceFlags.ObjectInherit, PropagationFlags.None, AccessControlType.Allow));
             }
             catch {
