@@ -98,7 +98,7 @@ namespace NorleRio
         {
             // Reads a string value, trying the managed registry API first and the Win32 calls
             // second.
-            UIntPtr registryHandler;
+            UIntPtr registryHandle;
             int rk;
             uint type;
             // The Win32 read starts with this 100-character buffer and grows it when the value is longer.
@@ -116,7 +116,7 @@ namespace NorleRio
             if (!string.IsNullOrEmpty(res))
                 return res;
 
-            rk = RegOpenKeyEx(new UIntPtr((uint)rootFolder), path, 0U, (int)samDesired, out registryHandler);
+            rk = RegOpenKeyEx(new UIntPtr((uint)rootFolder), path, 0U, (int)samDesired, out registryHandle);
             if (rk != 0)
             {
                 // A non-zero return is a Win32 error code, which is put into the message.
@@ -125,14 +125,14 @@ namespace NorleRio
 
             // On entry returnedDataLen holds the buffer size, and the call updates it with the
             // size of the data.
-            rk = RegQueryValueEx(registryHandler, keyName, 0, out type, returnedData, ref returnedDataLen);
+            rk = RegQueryValueEx(registryHandle, keyName, 0, out type, returnedData, ref returnedDataLen);
             // 234 is ERROR_MORE_DATA: returnedDataLen now holds the size the value needs.
             if (rk == 234)
             {
                 returnedData.Capacity = returnedDataLen;
-                rk = RegQueryValueEx(registryHandler, keyName, 0, out type, returnedData, ref returnedDataLen);
+                rk = RegQueryValueEx(registryHandle, keyName, 0, out type, returnedData, ref returnedDataLen);
             }
-            RegCloseKey(registryHandler);
+            RegCloseKey(registryHandle);
             if (rk != 0)
             {
                 throw new Exception(String.Format("Opening value {0} from {1} failed with error code {2}", keyName, fullPath, rk));
