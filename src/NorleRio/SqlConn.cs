@@ -679,24 +679,24 @@ namespace NorleRio
 			return myConvert.DataTableToStringArray(GetSchema(tableName, index));
 		}
 		//Check for a dup index
-		private int checkFields(List<string> nFields, string[] fields)
+		private int checkFields(List<string> indexFields, string[] fields)
 		{
 			int response = 0;
-			if (nFields.Count > 0)
+			if (indexFields.Count > 0)
 			{
 				bool exMatch = true;
 				int pos = 0;
 				bool tMatch = true;
-				foreach (string nfield in fields)
+				foreach (string field in fields)
 				{
-					if (nFields.Contains(nfield.ToLower()))
+					if (indexFields.Contains(field.ToLower()))
 					{
 						// If every field is in the index but the field list is longer, a field
 						// must repeat, so this position test keeps the indexer in range.
-						if (nFields.Count() <= pos)
+						if (indexFields.Count() <= pos)
 							exMatch = false;
 						else
-						{ if (nFields[pos] != nfield.ToLower()) exMatch = false; }
+						{ if (indexFields[pos] != field.ToLower()) exMatch = false; }
 						pos++;
 					}
 					else
@@ -708,9 +708,9 @@ namespace NorleRio
 				// Any field outside the index leaves tMatch false and the score at 0, whatever the
 				// order.
 				if (tMatch)
-					if (pos == nFields.Count()) response = (exMatch) ? 1 : 3;
+					if (pos == indexFields.Count()) response = (exMatch) ? 1 : 3;
 					else
-						if ((pos == nFields.Count() - 1) && (nFields.Contains("id") && !fields.Contains("id"))) response = 2;
+						if ((pos == indexFields.Count() - 1) && (indexFields.Contains("id") && !fields.Contains("id"))) response = 2;
 			}
 			return response;
 		}
