@@ -1,8 +1,6 @@
 using System;
 using System.Data;
-using System.Data.OleDb;
 using System.IO;
-using System.Security.Cryptography.X509Certificates;
 
 namespace NorleRio
 {

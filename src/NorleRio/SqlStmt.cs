@@ -3,7 +3,6 @@ using System.Data.Odbc;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
-using System.Xml.Serialization;
 
 namespace NorleRio
 {

@@ -1,8 +1,5 @@
 using System;
-using System.Data.Odbc;
 using System.Collections.Generic;
-using System.Xml.Serialization;
-using System.Data.SqlTypes;
 
 namespace NorleRio
 {
